@@ -540,6 +540,8 @@ namespace AlroTro {
 							if (evt.type == EventType.Repaint) {
 								this.x2Rect = GUILayoutUtility.GetLastRect();
 							}
+						} else {
+							this.x2Rect = default(Rect);
 						}
 					GUILayout.EndVertical();
 

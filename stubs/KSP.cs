@@ -1,0 +1,58 @@
+// Stand-in for the parts of KSP that AlroTro calls. It is not the game: it holds the flight
+// state that the mod reads and writes, and the game's side (the example, the tests) plays KSP.
+using System.Collections.Generic;
+
+namespace KSP {
+	public class FlightCtrlState {
+		public float pitch, yaw, roll, X, Y, Z, wheelSteer, wheelThrottle;
+		public float pitchTrim, yawTrim, rollTrim, wheelSteerTrim, wheelThrottleTrim;
+		public bool killRot;
+
+		public void CopyFrom(FlightCtrlState other) {
+			foreach (var field in typeof(FlightCtrlState).GetFields()) {
+				field.SetValue(this, field.GetValue(other));
+			}
+		}
+	}
+
+	public enum KSPActionGroup { SAS }
+
+	public class ActionGroupList {
+		private readonly HashSet<KSPActionGroup> on = new HashSet<KSPActionGroup>();
+		public bool this[KSPActionGroup group] {
+			get { return on.Contains(group); }
+			set { if (value) { on.Add(group); } else { on.Remove(group); } }
+		}
+		public void ToggleGroup(KSPActionGroup group) { this[group] = !this[group]; }
+	}
+
+	public delegate void FlightInputCallback(FlightCtrlState state);
+
+	public class Vessel {
+		public ActionGroupList ActionGroups = new ActionGroupList();
+		public FlightCtrlState ctrlState = new FlightCtrlState();
+		public FlightInputCallback OnFlyByWire;
+	}
+
+	public static class FlightGlobals {
+		public static Vessel ActiveVessel;
+	}
+
+	// The player's input; KSP copies it into each frame's control state.
+	public static class FlightInputHandler {
+		public static FlightCtrlState state = new FlightCtrlState();
+	}
+
+	public enum FlightUIMode { STAGING, DOCKING, MAPMODE }
+
+	public class FlightUIModeController {
+		public static FlightUIModeController Instance = new FlightUIModeController();
+		public FlightUIMode Mode;
+		public void SetMode(FlightUIMode mode) { Mode = mode; }
+	}
+
+	public static class InputBinding {
+		// The linear/rotation switch.
+		public static bool linRotState = true;
+	}
+}
