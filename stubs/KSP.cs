@@ -1,8 +1,23 @@
 // Stand-in for the parts of KSP that AlroTro calls. It is not the game: it holds the flight
 // state that the mod reads and writes, and the game's side (the example, the tests) plays KSP.
+using System;
 using System.Collections.Generic;
 
 namespace KSP {
+	// Marks a class that KSP creates when a scene starts.
+	[AttributeUsage(AttributeTargets.Class)]
+	public class KSPAddon : Attribute {
+		public enum Startup { Flight }
+
+		public readonly Startup startup;
+		public readonly bool once;
+
+		public KSPAddon(Startup startup, bool once) {
+			this.startup = startup;
+			this.once = once;
+		}
+	}
+
 	public class FlightCtrlState {
 		public float pitch, yaw, roll, X, Y, Z, wheelSteer, wheelThrottle;
 		public float pitchTrim, yawTrim, rollTrim, wheelSteerTrim, wheelThrottleTrim;
@@ -32,6 +47,13 @@ namespace KSP {
 		public ActionGroupList ActionGroups = new ActionGroupList();
 		public FlightCtrlState ctrlState = new FlightCtrlState();
 		public FlightInputCallback OnFlyByWire;
+		public bool isEVA;
+		public KerbalEVA evaController;
+	}
+
+	// A kerbal on EVA: it holds the jet pack values it was handed.
+	public class KerbalEVA {
+		public float packX, packY, packZ, packYaw;
 	}
 
 	public static class FlightGlobals {

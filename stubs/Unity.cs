@@ -4,6 +4,7 @@
 // Screen and Input.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine {
 	public struct Vector2 {
@@ -260,7 +261,7 @@ namespace UnityEngine {
 		internal GUILayoutOption(bool width, float size) { this.width = width; this.size = size; }
 	}
 
-	public static class GUILayout {
+	public static partial class GUILayout {
 		public static GUILayoutOption MinWidth(float w) { return new GUILayoutOption(true, w); }
 		public static GUILayoutOption MinHeight(float h) { return new GUILayoutOption(false, h); }
 		public static GUILayoutOption Height(float h) { return new GUILayoutOption(false, h); }
@@ -284,6 +285,34 @@ namespace UnityEngine {
 				if (o.width) { size.x = o.size; } else { size.y = o.size; }
 			}
 			GUI.record(GUILayoutUtility.place(size, false), GUI.color, "box" + text);
+		}
+	}
+
+	// The settings controls: each takes the next rect, and a left press inside it sets its value.
+	public static partial class GUILayout {
+		public static int Toolbar(int selected, string[] texts) {
+			string text = string.Join(" ", texts.Select((t, i) => i == selected ? "[" + t + "]" : t));
+			Rect rect = control(texts.Length * 100f, text);
+			return pressed(rect) ? (int)((Event.current.mousePosition.x - rect.x) / 100f) : selected;
+		}
+		public static bool Toggle(bool value, string text) {
+			return pressed(control(100f, (value ? "[x] " : "[ ] ") + text)) != value;
+		}
+		public static float HorizontalSlider(float value, float left, float right) {
+			Rect rect = control(100f, "slider " + value.ToString("0.##"));
+			float at = (Event.current.mousePosition.x - rect.x) / rect.width;
+			return pressed(rect) ? Mathf.Lerp(left, right, at) : value;
+		}
+
+		private static Rect control(float width, string text) {
+			Rect rect = GUILayoutUtility.place(new Vector2(width, 20f), false);
+			GUI.record(rect, GUI.color, text);
+			return rect;
+		}
+		private static bool pressed(Rect rect) {
+			Event e = Event.current;
+			EventType t = e.GetTypeForControl(GUIUtility.GetControlID(FocusType.Passive));
+			return t == EventType.MouseDown && e.button == 0 && rect.Contains(e.mousePosition);
 		}
 	}
 
