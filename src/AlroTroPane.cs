@@ -57,6 +57,11 @@ namespace AlroTro {
 					new CursorInfo(new TextureCursor[] { MyResources.cursor_1 },	null,	null,	ROLL),
 					new CursorInfo(new TextureCursor[] { MyResources.cursor_fwd },	null,	null,	null)
 				)},
+				{ JoystickPaneMode.TRANSLATE, new Cursors(
+					new CursorInfo(new TextureCursor[] { MyResources.cursor_1 },	null,	null,	null),
+					new CursorInfo(new TextureCursor[] { MyResources.cursor_1 },	null,	null,	ROLL),
+					new CursorInfo(new TextureCursor[] { MyResources.cursor_fwd },	null,	null,	null)
+				)},
 				{ JoystickPaneMode.ROVER, new Cursors(
 					new CursorInfo(new TextureCursor[] { MyResources.cursor_rover_2 },	null,	null, ROVER_X),
 					new CursorInfo(new TextureCursor[] { MyResources.cursor_rover_1 },	null,	null, ROLL),
@@ -344,9 +349,7 @@ namespace AlroTro {
 				type == EventType.MouseUp) {
 				return true;
 			}
-			// In EVA mode drags are not treated as mouse input here. Values update only on move,
-			// down and up events.
-			if (type == EventType.MouseDrag && !this.IsEVA()) {
+			if (type == EventType.MouseDrag) {
 				return true;
 			}
 			return false;
@@ -375,11 +378,11 @@ namespace AlroTro {
 			bool isDown = false;
 			bool isUp = false;
 			if (isFullscreen) {
-				// Fullscreen: the stick follows the mouse until a button is held.
-				isUp =  Input.GetMouseButton(0) ||
+				// Fullscreen: the stick follows the mouse while a button is held.
+				isDown = Input.GetMouseButton(0) ||
 					Input.GetMouseButton(1) ||
 					Input.GetMouseButton(2);
-				isDown = !isUp;
+				isUp = !isDown;
 			} else {
 				// Not fullscreen, just use the mouse.
 				isDown = t == EventType.MouseDown && formouse.button == 0;

@@ -246,4 +246,32 @@ public class PaneTests {
 		frame(EventType.Layout);
 		Assert.True(pane.inside(new Vector2(327f, 50f)));
 	}
+
+	[Fact]
+	public void TranslateModeDrivesXYAndDrawsItsCursors() {
+		pane.setStickMode(JoystickPaneMode.TRANSLATE);
+		FlightCtrlState s = frame(EventType.MouseDown, 230f, 227f);
+		Assert.Equal(X, s.X, 4);
+		Assert.Equal(Y, s.Y, 4);
+		Assert.Equal(3, drawn(d => d.what == "texture 32x32").Length);
+	}
+
+	[Fact]
+	public void EvaStickFollowsADrag() {
+		pane.setStickMode(JoystickPaneMode.EVA_PACK);
+		frame(EventType.Layout);
+		frame(EventType.MouseDown, 230f, 227f);
+		frame(EventType.MouseDrag, 290f, 227f);
+		Assert.Equal(1f, estate.x, 4);
+	}
+
+	[Fact]
+	public void FullscreenStickIsHeldOnlyWhileAButtonIs() {
+		settings.fullscreen = true;
+		Assert.Equal(0f, frame(EventType.MouseMove, 1279f, 360f).roll);
+		Input.mouseButtons[1] = true;
+		Assert.Equal(1f, frame(EventType.MouseMove, 1279f, 360f).roll);
+		Input.mouseButtons[1] = false;
+		Assert.Equal(0f, frame(EventType.MouseMove, 1279f, 360f).roll);
+	}
 }
