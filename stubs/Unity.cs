@@ -261,7 +261,7 @@ namespace UnityEngine {
 		internal GUILayoutOption(bool width, float size) { this.width = width; this.size = size; }
 	}
 
-	public static partial class GUILayout {
+	public static class GUILayout {
 		public static GUILayoutOption MinWidth(float w) { return new GUILayoutOption(true, w); }
 		public static GUILayoutOption MinHeight(float h) { return new GUILayoutOption(false, h); }
 		public static GUILayoutOption Height(float h) { return new GUILayoutOption(false, h); }
@@ -286,10 +286,8 @@ namespace UnityEngine {
 			}
 			GUI.record(GUILayoutUtility.place(size, false), GUI.color, "box" + text);
 		}
-	}
 
-	// The settings controls: each takes the next rect, and a left press inside it sets its value.
-	public static partial class GUILayout {
+		// The settings controls: each takes the next rect, and a left press inside it sets its value.
 		public static int Toolbar(int selected, string[] texts) {
 			string text = string.Join(" ", texts.Select((t, i) => i == selected ? "[" + t + "]" : t));
 			Rect rect = control(texts.Length * 100f, text);

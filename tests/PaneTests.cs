@@ -198,7 +198,7 @@ public class PaneTests {
 
 	[Fact]
 	public void RepaintDrawsBoxesFramesCursorsAndLabels() {
-		Assert.Equal("box (0, 12, 300, 300)", GUI.drawn[0].ToString().Substring(0, 21));
+		Assert.StartsWith("box (0, 12, 300, 300)", GUI.drawn[0].ToString());
 		Assert.Equal(22.4f, drawn(d => d.what == "texture 32x32")[0].rect.width, 3);
 		string[] labels = GUI.drawn.Select(d => d.what).Where(w => w.Length == 1).ToArray();
 		Assert.Equal(new[] { "Q", "E", "W", "S", "A", "D" }, labels);
