@@ -10,11 +10,10 @@ namespace KSP {
 		public enum Startup { Flight }
 
 		public readonly Startup startup;
-		public readonly bool once;
 
+		// once is not read: the example starts the scene once.
 		public KSPAddon(Startup startup, bool once) {
 			this.startup = startup;
-			this.once = once;
 		}
 	}
 
