@@ -413,7 +413,7 @@ namespace AlroTro {
 				input.y2.active = false;
 
 				if (!isFullscreen) {
-					if (this.inside(mousePos)) {
+					if (GUIUtility.hotControl == controlID) {
 						// Release the mouse.
 						GUIUtility.hotControl = 0;
 					}

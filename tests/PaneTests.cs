@@ -64,6 +64,7 @@ public class PaneTests {
 		Assert.Equal(1f, s.roll);
 		Assert.Equal(-1f, s.pitch);
 		frame(EventType.MouseUp, 400f, -50f);
+		Assert.Equal(0, GUIUtility.hotControl);
 		s = frame(EventType.MouseMove, 230f, 227f);
 		Assert.Equal(0f, s.roll);
 		Assert.Equal(0f, s.pitch);
