@@ -230,8 +230,8 @@ namespace AlroTro {
 
 			// Work the joystick.
 			{
-				bool whatClick = false;
-				// Trim drags never set whatClick, so setting trim leaves SAS untouched.
+				bool controlling = false;
+				// Trim drags never set controlling, so setting trim leaves SAS untouched.
 				if (input.alt) {
 					// We are setting trim!
 					if (input.x.active) {
@@ -250,25 +250,25 @@ namespace AlroTro {
 					if (input.x.active) {
 						// Only nonzero values count as control. A drag held inside the dead band
 						// reads 0, so SAS comes back as if the stick were released.
-						whatClick |= input.x.v != 0f;
+						controlling |= input.x.v != 0f;
 						this.xStick.setInto(state, estate, input.x.v, false);
 					}
 					if (input.y.active) {
-						whatClick |= input.y.v != 0f;
+						controlling |= input.y.v != 0f;
 						this.yStick.setInto(state, estate, input.y.v, false);
 					}
 					if (input.x2.active) {
-						whatClick |= input.x2.v != 0f;
+						controlling |= input.x2.v != 0f;
 						this.x2Stick.setInto(state, estate, input.x2.v, false);
 					}
 					if (input.y2.active) {
-						whatClick |= input.y2.v != 0f;
+						controlling |= input.y2.v != 0f;
 						this.y2Stick.setInto(state, estate, input.y2.v, false);
 					}
 				}
 
 				// If there was joystick or mouse input, stop using SAS.
-				if (whatClick) {
+				if (controlling) {
 					// SAS is captured only on the first frame of stick input, because
 					// wereWeControlling is set at the end of each call. Later frames would
 					// otherwise save the already switched-off state into restoreSAS.
@@ -299,7 +299,7 @@ namespace AlroTro {
 					// between drags.
 					this.restoreSAS = false;
 				}
-				this.wereWeControlling = whatClick;
+				this.wereWeControlling = controlling;
 			}
 		}
 
