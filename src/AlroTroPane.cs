@@ -451,9 +451,9 @@ namespace AlroTro {
 				// InverseLerp clamps to 0..1, so alpha falls from 1 to 1 - minTransparency over 2
 				// seconds and then holds. For example, a minTransparency of 0.8 leaves alpha at
 				// 0.2.
-				float guide = Mathf.InverseLerp(this.animStartTime, this.animEndTime.Value, now);
+				float fadeProgress = Mathf.InverseLerp(this.animStartTime, this.animEndTime.Value, now);
 
-				this.guiAlpha = 1f - Mathf.Lerp(0f, ourstate.minTransparency, guide);
+				this.guiAlpha = 1f - Mathf.Lerp(0f, ourstate.minTransparency, fadeProgress);
 				// At zero alpha all drawing is skipped. GUI.color is still restored below.
 				if (Mathf.Approximately(this.guiAlpha, 0f)) {
 					bailout = true;
