@@ -916,15 +916,15 @@ private void SheerAroundPivot(float xscale, float yscale, float xsheer, float ys
 		private void drawTrim(Rect rect, float trimx, float trimy) {
 			float dr = ourstate.deadRadius;
 			if (Mathf.Abs(trimx)> 0) {
-				float x = rect.y + rect.height / 2;
+				float midY = rect.y + rect.height / 2;
 				float v = joyToPix(trimx, rect.x, rect.width);
-				Drawing.DrawVLine(x-dr, x+dr, v, MyResources.trimColor, 3);
+				Drawing.DrawVLine(midY-dr, midY+dr, v, MyResources.trimColor, 3);
 				
 			}
 			if (Mathf.Abs(trimy) > 0) {
-				float y = rect.x + rect.width / 2;
+				float midX = rect.x + rect.width / 2;
 				float v = joyToPix(trimy, rect.y, rect.height);
-				Drawing.DrawHLine(y-dr, y+dr, v, MyResources.trimColor, 3);
+				Drawing.DrawHLine(midX-dr, midX+dr, v, MyResources.trimColor, 3);
 			}
 		}
 	}
